@@ -536,7 +536,7 @@ public class PlaneController : MonoBehaviour {
 				blurBlades1[0].parent.gameObject.SetActive(true);
 			}
 			foreach (Transform t in blurBlades1) {
-				t.Rotate(Vector3.forward*regularBladeSpeed*((propellerThrottle-0.05f)/0.35f)*Time.deltaTime, Space.Self);
+				t.Rotate(Vector3.forward*blurBlades1Speed*((propellerThrottle-0.05f)/0.35f)*Time.deltaTime, Space.Self);
 			}
 		}
 		else {
@@ -550,7 +550,7 @@ public class PlaneController : MonoBehaviour {
 				blurBlades2[0].parent.gameObject.SetActive(true);
 			}
 			foreach (Transform t in blurBlades2) {
-				t.Rotate(Vector3.forward*regularBladeSpeed*((propellerThrottle-0.4f)/0.45f)*Time.deltaTime, Space.Self);
+				t.Rotate(Vector3.forward*blurBlades2Speed*((propellerThrottle-0.4f)/0.45f)*Time.deltaTime, Space.Self);
 			}
 		}
 	}

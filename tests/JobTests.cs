@@ -220,6 +220,36 @@ public class JobTests {
 		Assert.Equal(Enumerable.Range(1, 9).Select(n => "Chatter_"+n), names.OrderBy(n => n));
 	}
 
+	[Fact]
+	public void ThePropellerGearRudderAndFlapsFollowTheFlight () {
+		// Only the blurred groups spin now, each at its own speed.
+		plane.regularBladeSpeed=0;
+		Vector3 legDown=plane.wheels[0].localPosition;
+		Vector3 flap=Quaternion.Euler(new Vector3(0, -25, 0))*Vector3.forward;
+		Vector3 rudder=Quaternion.AngleAxis(-30, Vector3.right)*Vector3.forward;
+		// At rest there is no take-off power, so the tilts move nothing.
+		Run("tilt -0.3 0.5", "wait 0.02");
+		Near(flap, plane.leftFlap.localRotation*Vector3.forward, 0.001f);
+		Near(rudder, plane.rudder.localRotation*Vector3.forward, 0.001f);
+		TakeOff();
+		Run("tilt -0.3 0.5", "wait 0.02");
+		Near(Quaternion.Euler(new Vector3(13.5f, -25, 0))*Vector3.forward, plane.leftFlap.localRotation*Vector3.forward, 0.001f);
+		Assert.True(Vector3.Distance(rudder, plane.rudder.localRotation*Vector3.forward)>0.1f);
+		Run("tilt 0 0", "wait 1");
+		Assert.NotEqual(legDown, plane.wheels[0].localPosition);
+		foreach (Transform[] group in new[] { plane.blurBlades1, plane.blurBlades2 }) {
+			for (int i=0; i<100&&!group[0].parent.gameObject.activeSelf; i++) {
+				Run("wait 0.1");
+			}
+			Vector3 blade=group[0].localRotation*Vector3.up;
+			Run("wait 0.1");
+			Assert.NotEqual(blade, group[0].localRotation*Vector3.up);
+			Assert.Single(new[] { plane.regularBlades, plane.blurBlades1, plane.blurBlades2 }, g => g[0].parent.gameObject.activeSelf);
+		}
+		Run("throttle 0.5", "wait 2");
+		Assert.Equal(legDown, plane.wheels[0].localPosition);
+	}
+
 	[Theory]
 	[InlineData("0", "45.0")]
 	[InlineData("1", "-225.0")]
