@@ -45,8 +45,9 @@ namespace UnityEngine {
 		internal Vector3 max => transform.position+size/2;
 
 		internal bool Contains(Vector3 point) {
+			Vector3 low=min, high=max;
 			for (int i=0; i<3; i++) {
-				if (point[i]<min[i]||point[i]>max[i]) {
+				if (point[i]<low[i]||point[i]>high[i]) {
 					return false;
 				}
 			}
@@ -104,18 +105,19 @@ namespace UnityEngine {
 				if (!box.enabled||box.isTrigger||box.Contains(origin)) {
 					continue;
 				}
+				Vector3 low=box.min, high=box.max;
 				float near=0;
 				float far=maxDistance;
 				int axis=0;
 				for (int i=0; i<3&&near<=far; i++) {
 					if (direction[i]==0) {
-						if (origin[i]<box.min[i]||origin[i]>box.max[i]) {
+						if (origin[i]<low[i]||origin[i]>high[i]) {
 							near=far+1;
 						}
 						continue;
 					}
-					float a=(box.min[i]-origin[i])/direction[i];
-					float b=(box.max[i]-origin[i])/direction[i];
+					float a=(low[i]-origin[i])/direction[i];
+					float b=(high[i]-origin[i])/direction[i];
 					if (Mathf.Min(a, b)>near) {
 						near=Mathf.Min(a, b);
 						axis=i;
@@ -159,10 +161,11 @@ namespace UnityEngine {
 				return;
 			}
 			foreach (BoxCollider box in Object.FindObjectsOfType<BoxCollider>()) {
+				Vector3 low=box.min, high=box.max;
 				bool apart=false;
 				for (int i=0; i<3; i++) {
 					// Resting exactly on a top counts as touching.
-					apart|=own.min[i]>box.max[i]+0.01f||own.max[i]<box.min[i];
+					apart|=own.min[i]>high[i]+0.01f||own.max[i]<low[i];
 				}
 				if (box==own||!box.enabled||apart||!now.Add((own, box))) {
 					continue;
@@ -174,12 +177,12 @@ namespace UnityEngine {
 					}
 					continue;
 				}
-				body.transform.position+=Vector3.up*Mathf.Max(0, box.max.y-own.min.y);
+				body.transform.position+=Vector3.up*Mathf.Max(0, high.y-own.min.y);
 				if (body.velocity.y<0) {
 					body.velocity.y=0;
 				}
 				Vector3 point=body.transform.position;
-				point.y=box.max.y;
+				point.y=high.y;
 				Collision collision=new Collision { transform=box.transform, contacts=new[] { new ContactPoint { point=point } } };
 				body.gameObject.SendMessage(entered ? "OnCollisionEnter" : "OnCollisionStay", collision);
 			}
