@@ -21,7 +21,7 @@ public class PlaneController : MonoBehaviour {
 	public static float horizontalTilt=0;
 	public static float throttle=0;
 	float gravity=1;
-	Vector3 lastForce=Vector3.zero;
+	Vector3 lastSetVelocity=Vector3.zero;
 	public static bool crashed=false;
 	ConstantForce force;
 	float initialGravityForce;
@@ -255,20 +255,20 @@ public class PlaneController : MonoBehaviour {
 		}
 
 		float angleUp=Vector3.Dot(transform.up, Vector3.up);
-		float angleUpTouch=Mathf.Abs(angleUp);
+		float angleUpAbs=Mathf.Abs(angleUp);
 		float angleForwardUp=Vector3.Dot(transform.forward, Vector3.up);
-		float angleForwardUpTouch=Mathf.Abs(angleForwardUp);
+		float angleForwardUpAbs=Mathf.Abs(angleForwardUp);
 
 		localVelocity=transform.InverseTransformDirection(rigidbody.velocity);
 		Vector3 angularVelocity=transform.InverseTransformDirection(rigidbody.angularVelocity);
 
 		// Reaches 1 at take-off speed. Gravity fades as it rises and also with nose pitch; for
-		// example takeOffPower 0.6 and angleForwardUpTouch 0.2 give gravityRatio
+		// example takeOffPower 0.6 and angleForwardUpAbs 0.2 give gravityRatio
 		// clamp01(0.4-0.1)=0.3.
 		takeOffPower=Mathf.Clamp01(localVelocity.z/takeOffSpeed);
 
 		gravity=1-takeOffPower;
-		float gravityRatio=Mathf.Clamp01(gravity-0.5f*angleForwardUpTouch);
+		float gravityRatio=Mathf.Clamp01(gravity-0.5f*angleForwardUpAbs);
 		Vector3 tempVec=force.force;
 		tempVec.y=initialGravityForce*gravityRatio;
 		force.force=tempVec;
@@ -334,14 +334,14 @@ public class PlaneController : MonoBehaviour {
 		}
 		// Climbing nose-up bleeds throttle toward 0.2. Diving nose-down lets throttle grow up to
 		// 1.2 in proportion to the target throttle.
-		if (angleForwardUpTouch>=0.1f) {
+		if (angleForwardUpAbs>=0.1f) {
 			if (angleForwardUp>0) {
 				if (throttle>0.2f) {
-					throttle=Mathf.MoveTowards(throttle, 0.2f, Time.deltaTime*rigidbody.mass*0.000004f*(angleForwardUpTouch*3));
+					throttle=Mathf.MoveTowards(throttle, 0.2f, Time.deltaTime*rigidbody.mass*0.000004f*(angleForwardUpAbs*3));
 				}
 			}
 			else {
-				throttle=Mathf.MoveTowards(throttle, 1.2f, Time.deltaTime*rigidbody.mass*0.00002f*angleForwardUpTouch*idealThrottle);
+				throttle=Mathf.MoveTowards(throttle, 1.2f, Time.deltaTime*rigidbody.mass*0.00002f*angleForwardUpAbs*idealThrottle);
 			}
 		}
 
@@ -382,56 +382,56 @@ public class PlaneController : MonoBehaviour {
 			rightFlap.transform.localEulerAngles=Vector3.up*25+-Vector3.right*45*vTilt*takeOffPower;
 		}
 
-		float tempAngle=vTilt*upStrength*takeOffPower;
+		float torque=vTilt*upStrength*takeOffPower;
 
 		// Pitch torque is applied only while the pitch rate is below maxUpSpeed in the requested
 		// direction. With more than one wheel down, the input instead lifts or presses the nose
 		// through a force at the front.
-		if ((angularVelocity.x>-maxUpSpeed&&tempAngle<0||angularVelocity.x<maxUpSpeed&&tempAngle>0)) {
+		if ((angularVelocity.x>-maxUpSpeed&&torque<0||angularVelocity.x<maxUpSpeed&&torque>0)) {
 			if (groundFlag>1) {
-				rigidbody.AddForceAtPosition(transform.up*-tempAngle*0.02f, transform.position+transform.forward*planeSize.z, ForceMode.Force);
+				rigidbody.AddForceAtPosition(transform.up*-torque*0.02f, transform.position+transform.forward*planeSize.z, ForceMode.Force);
 			}
 			else {
-				rigidbody.AddTorque(transform.right*tempAngle, ForceMode.Force);
+				rigidbody.AddTorque(transform.right*torque, ForceMode.Force);
 			}
 		}
 
 
-		tempAngle=hTilt*tiltStrength*takeOffPower;
+		torque=hTilt*tiltStrength*takeOffPower;
 		
-		if ((angularVelocity.y>-maxTiltSpeed&&tempAngle<0||angularVelocity.y<maxTiltSpeed&&tempAngle>0)) {
+		if ((angularVelocity.y>-maxTiltSpeed&&torque<0||angularVelocity.y<maxTiltSpeed&&torque>0)) {
 			// Counter-steering against the current yaw gets triple strength with the accelerometer
 			// and double with keys.
-			if (angularVelocity.y>0&&tempAngle<0||angularVelocity.y<0&&tempAngle>0) {
+			if (angularVelocity.y>0&&torque<0||angularVelocity.y<0&&torque>0) {
 				if (GameManager.controlType=="accelerometer") {
-					tempAngle*=3;
+					torque*=3;
 				}
 				else {
-					tempAngle*=2;
+					torque*=2;
 				}
 			}
-			rigidbody.AddTorque(transform.up*-tempAngle, ForceMode.Force);
+			rigidbody.AddTorque(transform.up*-torque, ForceMode.Force);
 		}
 
-		float linear=Vector3.Dot(transform.right, Vector3.up);
+		float bank=Vector3.Dot(transform.right, Vector3.up);
 		// When banked beyond about 25 degrees from upright, a world-up torque turns the plane
 		// toward the low wing.
-		if (angleUpTouch<0.9f) {
-			rigidbody.AddTorque(Vector3.up*(1-angleUpTouch)*150000*-linear, ForceMode.Force);
+		if (angleUpAbs<0.9f) {
+			rigidbody.AddTorque(Vector3.up*(1-angleUpAbs)*150000*-bank, ForceMode.Force);
 		}
 
 		// The velocity is rewritten each step: forward speed comes only from throttle, and only
 		// the vertical change since last step is kept. A fall right after climbing is partly
 		// cancelled by takeOffPower, but never turned into a rise.
-		Vector3 forceTouch=rigidbody.velocity-lastForce;
-		if (forceTouch.y<0&&lastForce.y>0) {
-				forceTouch.y+=lastForce.y*takeOffPower/(rigidbody.mass/10);
-				if (forceTouch.y>0) {
-					forceTouch.y=0;
+		Vector3 velocityChange=rigidbody.velocity-lastSetVelocity;
+		if (velocityChange.y<0&&lastSetVelocity.y>0) {
+				velocityChange.y+=lastSetVelocity.y*takeOffPower/(rigidbody.mass/10);
+				if (velocityChange.y>0) {
+					velocityChange.y=0;
 				}
 		}
-		lastForce=transform.forward*maxSpeed*throttle;
-		rigidbody.velocity=lastForce+Vector3.up*forceTouch.y;
+		lastSetVelocity=transform.forward*maxSpeed*throttle;
+		rigidbody.velocity=lastSetVelocity+Vector3.up*velocityChange.y;
 
 
 		// Nose-wheel steering follows tilt, faster toward centre. It fades out by takeOffPower of
@@ -456,7 +456,7 @@ public class PlaneController : MonoBehaviour {
 			frontWheels[i].steerAngle=wheelSteer*45*Mathf.Clamp01(1-1.5f*takeOffPower);
 		}
 		// Slowly rights the roll toward world up while the plane is not near vertical.
-		if (angleUpTouch>0.1f) {
+		if (angleUpAbs>0.1f) {
 			Quaternion toRot=Quaternion.LookRotation(transform.forward, Vector3.up);
 			transform.rotation=Quaternion.Slerp(transform.rotation, toRot, Time.deltaTime*0.5f);
 		}
@@ -494,7 +494,7 @@ public class PlaneController : MonoBehaviour {
 		rigidbody.velocity=Vector3.zero;
 		rigidbody.centerOfMass=centerOfMass.localPosition;
 		// The velocity baseline is seeded so the first FixedUpdate keeps no vertical delta.
-		lastForce=transform.forward*maxSpeed*saveThrot;
+		lastSetVelocity=transform.forward*maxSpeed*saveThrot;
 		throttle=idealThrottle=saveThrot;
 		Renderer[] ppRenderers=GetComponentsInChildren<Renderer>();
 		foreach (Renderer rend in ppRenderers) {
@@ -601,9 +601,9 @@ public class PlaneController : MonoBehaviour {
 			// A nose-down or level contact zeroes the spin and vertical speed.
 			if (ppForward<=0) {
 				rigidbody.angularVelocity=Vector3.zero;
-				Vector3 mTemp=rigidbody.velocity;
-				mTemp.y=0;
-				rigidbody.velocity=mTemp;
+				Vector3 flatVelocity=rigidbody.velocity;
+				flatVelocity.y=0;
+				rigidbody.velocity=flatVelocity;
 			}
 		}
 	}
