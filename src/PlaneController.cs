@@ -47,7 +47,7 @@ public class PlaneController : MonoBehaviour {
 	public float startThrottle;
 	static Vector3 calibration=Vector3.zero;
 	public bool lockSteering;
-	int groundFlag;
+	int groundedWheels;
 	public AudioSource takeOffSound;
 	public AudioSource landSound;
 	public AudioSource flySound;
@@ -151,19 +151,19 @@ public class PlaneController : MonoBehaviour {
 
 		// Counts grounded wheels; it is then normalised to 0..1. With 2 front and 2 rear wheels
 		// and 3 touching, the count is 3 and the fraction is 0.75.
-		float oGroundFlag=0;
+		float groundedFraction=0;
 		for (int i=0; i<frontWheels.Length; i++) {
 			 if (frontWheels[i].isGrounded) {
-				oGroundFlag++;
+				groundedFraction++;
 			}
 		}
 		for (int i=0; i<rearWheels.Length; i++) {
 			if (rearWheels[i].isGrounded) {
-				oGroundFlag++;
+				groundedFraction++;
 			}
 		}
-		groundFlag=Mathf.RoundToInt(oGroundFlag);
-		oGroundFlag/=frontWheels.Length+rearWheels.Length;
+		groundedWheels=Mathf.RoundToInt(groundedFraction);
+		groundedFraction/=frontWheels.Length+rearWheels.Length;
 
 		// The start sound fires on the step where the throttle is still 0 but the target has
 		// passed 0.1, and its pitch ramps from 0.4 to 1 as the propeller spools up.
@@ -179,19 +179,19 @@ public class PlaneController : MonoBehaviour {
 		// Picks one engine loop: take-off on the ground while accelerating, landing while
 		// decelerating above take-off speed, flight while airborne, otherwise idle. The others
 		// fade out at one unit per second.
-		if (groundFlag>0&&idealThrottle>throttle&&takeOffPower>=0.5f) {
+		if (groundedWheels>0&&idealThrottle>throttle&&takeOffPower>=0.5f) {
 			takeOffSound.volume=Mathf.MoveTowards(takeOffSound.volume, 1, Time.deltaTime);
 			idleSound.volume=Mathf.MoveTowards(idleSound.volume, 0, Time.deltaTime);
 			landSound.volume=Mathf.MoveTowards(landSound.volume, 0, Time.deltaTime);
 			flySound.volume=Mathf.MoveTowards(flySound.volume, 0, Time.deltaTime);
 		}
-		else if (groundFlag>0&&idealThrottle<throttle&&localVelocity.z>=takeOffSpeed&&takeOffPower>=0.4f) {
+		else if (groundedWheels>0&&idealThrottle<throttle&&localVelocity.z>=takeOffSpeed&&takeOffPower>=0.4f) {
 			idleSound.volume=Mathf.MoveTowards(idleSound.volume, 0, Time.deltaTime);
 			landSound.volume=Mathf.MoveTowards(landSound.volume, 1, Time.deltaTime);
 			takeOffSound.volume=Mathf.MoveTowards(takeOffSound.volume, 0, Time.deltaTime);
 			flySound.volume=Mathf.MoveTowards(flySound.volume, 0, Time.deltaTime);
 		}
-		else if (groundFlag==0) {
+		else if (groundedWheels==0) {
 			flySound.pitch=Mathf.Clamp(1.2f*throttle, 0.7f, 1.2f);
 			idleSound.volume=Mathf.MoveTowards(idleSound.volume, 0, Time.deltaTime);
 			flySound.volume=Mathf.MoveTowards(flySound.volume, 1, Time.deltaTime);
@@ -219,7 +219,7 @@ public class PlaneController : MonoBehaviour {
 		// The gear retracts only when airborne at full take-off power and throttle of at least
 		// 0.7. It extends again once the target throttle drops below 0.6, and extends faster once
 		// a wheel touches.
-		if (groundFlag==0) {
+		if (groundedWheels==0) {
 			if (takeOffPower>=1&&throttle>=0.7f) {
 				for (int i=0; i<wheels.Length; i++) {
 					wheels[i].localPosition=Vector3.MoveTowards(wheels[i].localPosition, wheelsIn[i].localPosition, Time.deltaTime*0.5f);
@@ -291,7 +291,7 @@ public class PlaneController : MonoBehaviour {
 		// Fractions are suspension compression per wheel, 1 meaning no hit. A left-right
 		// difference pushes the high side down so the plane stays level while taxiing. This
 		// assumes at least two front and two rear wheels.
-		if (oGroundFlag>0) {
+		if (groundedFraction>0) {
 			WheelHit hit;
 
 			float flFrac=1;
@@ -330,7 +330,7 @@ public class PlaneController : MonoBehaviour {
 		else {
 			// Braking gets an extra per-step term scaled by the fraction of grounded wheels, so it
 			// slows faster on the ground.
-			throttle=Mathf.MoveTowards(throttle, idealThrottle, Time.deltaTime*brakeForce*0.1f+brakeForce*0.0005f*oGroundFlag);
+			throttle=Mathf.MoveTowards(throttle, idealThrottle, Time.deltaTime*brakeForce*0.1f+brakeForce*0.0005f*groundedFraction);
 		}
 		// Climbing nose-up bleeds throttle toward 0.2. Diving nose-down lets throttle grow up to
 		// 1.2 in proportion to the target throttle.
@@ -388,7 +388,7 @@ public class PlaneController : MonoBehaviour {
 		// direction. With more than one wheel down, the input instead lifts or presses the nose
 		// through a force at the front.
 		if ((angularVelocity.x>-maxUpSpeed&&torque<0||angularVelocity.x<maxUpSpeed&&torque>0)) {
-			if (groundFlag>1) {
+			if (groundedWheels>1) {
 				rigidbody.AddForceAtPosition(transform.up*-torque*0.02f, transform.position+transform.forward*planeSize.z, ForceMode.Force);
 			}
 			else {
