@@ -560,11 +560,11 @@ public class PlaneController : MonoBehaviour {
 		if (turnOffProtect) {
 			// A coroutine starts every frame while protection is on, and the first one to finish
 			// clears the flag.
-			StartCoroutine(WearOffprotection());
+			StartCoroutine(WearOffProtection());
 		}
 	}
 
-	IEnumerator WearOffprotection() {
+	IEnumerator WearOffProtection() {
 		yield return new WaitForSeconds(1);
 		turnOffProtect=false;
 	}
