@@ -17,9 +17,9 @@ public class Cross : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		transform.Rotate(Vector3.up*Time.deltaTime*120, Space.Self);
-		float temp=Mathf.Sin(Time.time*6);
-		transform.localPosition=initPos+Vector3.up*temp*0.3f;
+		float wave=Mathf.Sin(Time.time*6);
+		transform.localPosition=initPos+Vector3.up*wave*0.3f;
 		// The scale swings between 2.2 and 4.2 times the starting magnitude.
-		transform.localScale=Vector3.one*3.2f*initScale+Vector3.one*(temp*1*initScale);
+		transform.localScale=Vector3.one*3.2f*initScale+Vector3.one*wave*initScale;
 	}
 }
