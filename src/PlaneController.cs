@@ -92,8 +92,7 @@ public class PlaneController : MonoBehaviour {
 		initialGravityForce=force.force.y;
 		centerOfMass=transform.FindChild("CenterOfMass");
 		rigidbody.centerOfMass=centerOfMass.localPosition;
-		// A value of -1 keeps the screen from dimming while the game runs.
-		Screen.sleepTimeout=-1;
+		Screen.sleepTimeout=SleepTimeout.NeverSleep;
 		// The throttle, the target and the propeller start equal, so there is no spool-up and no
 		// start sound on the first step.
 		throttle=idealThrottle=propellerThrottle=startThrottle;

@@ -67,6 +67,11 @@ namespace UnityEngine {
 		public static int sleepTimeout;
 	}
 
+	public static class SleepTimeout {
+		// The screen never dims.
+		public const int NeverSleep=-1;
+	}
+
 	public static class Resources {
 		/// <summary>
 		/// Loads a WAV clip from Resources beside the program; null when there is none.
