@@ -161,11 +161,11 @@ namespace UnityEngine {
 				return;
 			}
 			foreach (BoxCollider box in Object.FindObjectsOfType<BoxCollider>()) {
-				Vector3 low=box.min, high=box.max;
+				Vector3 low=box.min, high=box.max, ownLow=own.min, ownHigh=own.max;
 				bool apart=false;
 				for (int i=0; i<3; i++) {
 					// Resting exactly on a top counts as touching.
-					apart|=own.min[i]>high[i]+0.01f||own.max[i]<low[i];
+					apart|=ownLow[i]>high[i]+0.01f||ownHigh[i]<low[i];
 				}
 				if (box==own||!box.enabled||apart||!now.Add((own, box))) {
 					continue;
@@ -177,7 +177,7 @@ namespace UnityEngine {
 					}
 					continue;
 				}
-				body.transform.position+=Vector3.up*Mathf.Max(0, high.y-own.min.y);
+				body.transform.position+=Vector3.up*Mathf.Max(0, high.y-ownLow.y);
 				if (body.velocity.y<0) {
 					body.velocity.y=0;
 				}
